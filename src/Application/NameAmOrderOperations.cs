@@ -74,7 +74,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
             context.Years,
             contact,
             context.RoleContacts,
-            PushCode: null,
+            TransferCode: null,
             nameservers);
         // WHOIS privacy is applied right after the order rather than on the
         // order form.
@@ -173,7 +173,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
             context.Years,
             Contact: null,
             Hostpanel::Plugins.Registrar.RegistrarRoleContacts.None,
-            PushCode: null,
+            TransferCode: null,
             []);
 
         return await runner.RunAsync(

@@ -1,0 +1,9 @@
+namespace Renrelia.Hostpanel.Plugins.NameAm.Domain.Enums;
+
+/// <summary>What a purchase buys.</summary>
+public enum NameAmPurchaseKind
+{
+    Registration,
+    Transfer,
+    Renewal,
+}
