@@ -7,10 +7,18 @@ namespace Renrelia.Hostpanel.Plugins.NameAm.Infrastructure.Json;
 /// <summary>Reads the answer to a write, where the status itself is the answer.</summary>
 internal static class NameAmWriteReader
 {
-    /// <summary>A purchase counts as accepted only with the status of the order in the body.</summary>
+    /// <summary>
+    /// A purchase counts as accepted only with the status of the order in the body. A purchase has no
+    /// not-found answer: a name Name.am does not know is not to be had.
+    /// </summary>
     public static NameAmWriteOutcome ReadPurchase(NameAmReply reply)
     {
         var outcome = Read(reply);
+        if (outcome is NameAmWriteOutcome.NotFound)
+        {
+            return NameAmWriteOutcome.DomainUnavailable;
+        }
+
         if (outcome is NameAmWriteOutcome.Accepted)
         {
             using var doc = NameAmJson.Parse(reply.Body);
