@@ -35,8 +35,9 @@ while (Console.In.ReadLine() is { } line)
     {
         var method = typeof(NameAmRegistrarPlugin).GetMethod(call)
             ?? throw new InvalidOperationException($"The plugin has no call {call}.");
-        object?[] arguments = method.GetParameters().Length == 2
-            ? [request["context"].Deserialize(method.GetParameters()[0].ParameterType, json), CancellationToken.None]
+        var parameters = method.GetParameters();
+        object?[] arguments = parameters.Length == 2
+            ? [request["context"].Deserialize(parameters[0].ParameterType, json), CancellationToken.None]
             : [CancellationToken.None];
         var task = (Task)method.Invoke(plugin, arguments)!;
         await task;

@@ -2,7 +2,6 @@ using System.Text.Json;
 using Hostpanel.Sdk.Plugins.Registrar;
 using Renrelia.Hostpanel.Plugins.NameAm.Application;
 using Renrelia.Hostpanel.Plugins.NameAm.Domain;
-using Renrelia.Hostpanel.Plugins.NameAm.Domain.Enums;
 
 namespace Renrelia.Hostpanel.Plugins.NameAm.Infrastructure.Json;
 
@@ -65,11 +64,8 @@ internal static class NameAmDomainReader
 
     /// <summary>The rows of a page; a page without them is not the API.</summary>
     private static JsonElement.ArrayEnumerator Docs(JsonElement root) =>
-        root.ValueKind == JsonValueKind.Object
-        && root.TryGetProperty(NameAmMembers.Docs, out var docs)
-        && docs.ValueKind == JsonValueKind.Array
-            ? docs.EnumerateArray()
-            : throw new NameAmUnexpectedReplyException(NameAmUnexpectedKind.NotApi);
+        NameAmJson.RequireArray(root.ValueKind == JsonValueKind.Object
+            && root.TryGetProperty(NameAmMembers.Docs, out var docs) ? docs : default);
 
     private static NameAmDomain ReadDomain(JsonElement row)
     {
