@@ -1,10 +1,7 @@
 using System.Net;
-using Hostpanel.Host;
 using Hostpanel.Sdk.Plugins.Enums;
 using Hostpanel.Sdk.Plugins.Registrar;
 using Hostpanel.Sdk.Plugins.Results;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.Logging.Abstractions;
 using Renrelia.Hostpanel.Plugins.NameAm.Application;
 using Renrelia.Hostpanel.Plugins.NameAm.Domain;
 using Renrelia.Hostpanel.Plugins.NameAm.Domain.Enums;
@@ -24,14 +21,8 @@ public sealed class FaultTests
     private static readonly RegistrarConnection Key = new(null, AgainstApi.ApiKey, Url, null, false);
     private static readonly RegistrarConnection Password = new(AgainstApi.Email, AgainstApi.Password, Url, null, false);
 
-    private static NameAmRegistrarPlugin Build(Scripted script, string? credential = null) => new(
-        new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["password"] = credential, ["api_url"] = Url,
-        }).Build(),
-        NullLogger<NameAmRegistrarPlugin>.Instance,
-        script,
-        new MemoryPluginStore());
+    private static NameAmRegistrarPlugin Build(Scripted script, string? credential = null) =>
+        Load(script, new() { ["password"] = credential, ["api_url"] = Url });
 
     /// <summary>The list answers the given rows, one page a read and the last one again; every other call answers <paramref name="write"/>.</summary>
     private static Scripted Script(HttpStatusCode write, string body, params string[] pages)

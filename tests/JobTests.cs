@@ -8,8 +8,6 @@ namespace NameAm.Tests;
 /// <summary>One test a job, from the panel's call through the plugin to the API stand-in and back.</summary>
 public sealed class JobTests : AgainstApi
 {
-    private static readonly CancellationToken None = CancellationToken.None;
-
     [Fact]
     public async Task Availability_answers_from_the_names_held()
     {

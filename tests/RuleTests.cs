@@ -8,8 +8,6 @@ namespace NameAm.Tests;
 /// <summary>The rules the jobs rest on, where the API stand-in's state shows them.</summary>
 public sealed class RuleTests : AgainstApi
 {
-    private static readonly CancellationToken None = CancellationToken.None;
-
     [Fact]
     public async Task Availability_tells_taken_premium_invalid_and_not_offered_apart()
     {

@@ -37,11 +37,8 @@ public abstract class AgainstApi : IAsyncLifetime
 
     public async Task DisposeAsync() => await api.DisposeAsync();
 
-    protected NameAmRegistrarPlugin Build(Dictionary<string, string?> settings) => new(
-        new ConfigurationBuilder().AddInMemoryCollection(settings).Build(),
-        NullLogger<NameAmRegistrarPlugin>.Instance,
-        new LoopbackTransport(),
-        new MemoryPluginStore());
+    protected static NameAmRegistrarPlugin Build(Dictionary<string, string?> settings) =>
+        Panel.Load(new LoopbackTransport(), settings);
 
     /// <summary>The account's row of the domain as the API holds it now.</summary>
     protected async Task<JsonObject?> RowAsync(string domain)
@@ -93,6 +90,8 @@ public sealed class Scripted(Func<HttpRequestMessage, HttpResponseMessage> answe
 /// <summary>The contexts the panel hands in.</summary>
 public static class Panel
 {
+    public static readonly CancellationToken None = CancellationToken.None;
+
     public static readonly RegistrarContact Contact = new(
         "Anahit", "Petrosyan", "Renrelia LLC", "anahit@example.am", "+374.10123456", "1 Abovyan St", null,
         "Yerevan", "Yerevan", "0001", "AM");
@@ -100,6 +99,13 @@ public static class Panel
     public static readonly Dictionary<string, string> NoAttributes = [];
 
     public static RegistrarDomain Domain(string name) => new(name, name);
+
+    /// <summary>The plugin as the panel builds it: its settings, a logger, the transport and a store of its own.</summary>
+    public static NameAmRegistrarPlugin Load(IPanelTransport transport, Dictionary<string, string?> settings) => new(
+        new ConfigurationBuilder().AddInMemoryCollection(settings).Build(),
+        NullLogger<NameAmRegistrarPlugin>.Instance,
+        transport,
+        new MemoryPluginStore());
 
     public static RegistrarRegisterContext Register(RegistrarConnection account, string name, int years = 1, bool privacy = false) =>
         new(account, name, years, Contact, RegistrarRoleContacts.None, ["ns1.renrelia.am"], privacy, NoAttributes);
