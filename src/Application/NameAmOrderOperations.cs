@@ -135,7 +135,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
         var purchase = new NameAmPurchase(
             NameAmPurchaseKind.Transfer,
             name,
-            Years: 1,
+            Years: NameAmPurchase.TransferTermYears,
             contact,
             context.RoleContacts,
             context.EppCode,
@@ -422,6 +422,6 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
     private static Hostpanel::Plugins.Registrar.RegistrarTldPricing ToRegistrar(NameAmTldPrices prices)
     {
         // Every TLD is priced in AMD, and the three amounts are passed through unchanged.
-        return new Hostpanel::Plugins.Registrar.RegistrarTldPricing(prices.Tld, "AMD", prices.Register, prices.Transfer, prices.Renew);
+        return new Hostpanel::Plugins.Registrar.RegistrarTldPricing(prices.Tld, NameAmTldPrices.Currency, prices.Register, prices.Transfer, prices.Renew);
     }
 }

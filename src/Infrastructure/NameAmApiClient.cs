@@ -80,7 +80,7 @@ internal sealed class NameAmApiClient : INameAmApi
         string json = NameAmJson.Write(new NameAmLoginWire(connection.Email, connection.Credential,
             string.Empty));
 
-        var reply = await _http.SendAsync(HttpMethod.Post, NameAmEndpoints.Url(connection, "/auth/login"),
+        var reply = await _http.SendAsync(HttpMethod.Post, NameAmEndpoints.Url(connection, NameAmEndpoints.Login),
             json, token: null, ct);
         // Only the status is logged. The body, which carries the token, is not.
         _logger.LogDebug("Name.am {Operation} answered {Status}.", NameAmOperation.SignIn, (int)reply.Status);

@@ -5,6 +5,7 @@ using Hostpanel.Sdk.Plugins.Http;
 using Hostpanel.Sdk.Plugins.Provisioning;
 using Renrelia.Hostpanel.Plugins.NameAm.Domain;
 using Renrelia.Hostpanel.Plugins.NameAm.Domain.Enums;
+using Renrelia.Hostpanel.Plugins.NameAm.Infrastructure.Configuration;
 using Renrelia.Hostpanel.Plugins.NameAm.Infrastructure.Enums;
 using PluginHttpFault = Hostpanel.Sdk.Plugins.Enums.PluginHttpFault;
 
@@ -70,9 +71,9 @@ internal sealed class NameAmHttp
                 throw new NameAmUnavailableException(kind, (int)response.StatusCode);
             }
 
-            // 8 * 1024 * 1024 = 8,388,608 bytes. A larger body surfaces as ResponseTooLarge and
+            // MaxResponseBytes is 8,388,608 bytes. A larger body surfaces as ResponseTooLarge and
             // becomes TooLarge.
-            var body = await _http.ReadBoundedAsync(response, 8 * 1024 * 1024, Remaining(started), ct);
+            var body = await _http.ReadBoundedAsync(response, NameAmLimits.MaxResponseBytes, Remaining(started), ct);
             // The body is decoded as UTF-8 whatever charset the reply names; invalid bytes become
             // replacement characters.
             return new NameAmReply(response.StatusCode, Encoding.UTF8.GetString(body));
@@ -113,7 +114,7 @@ internal sealed class NameAmHttp
 /// <summary>A reply, kept whole because a status is sometimes an answer rather than a failure.</summary>
 /// <param name="Status">What the account said.</param>
 /// <param name="Body">The reply as it arrived.</param>
-internal sealed record NameAmReply(System.Net.HttpStatusCode Status, string Body)
+internal sealed record NameAmReply(HttpStatusCode Status, string Body)
 {
     /// <summary>What the status means.</summary>
     public NameAmStatusClass Class => NameAmStatuses.Classify(Status);

@@ -51,7 +51,7 @@ internal sealed class NameAmSession : INameAmSession
         // The body is an array holding the one check.
         string json = NameAmJson.Write(new[] { new NameAmDomainCheckWire(domain.Tld, domain.Full) });
 
-        var reply = await SendAsync(HttpMethod.Post, "/client/domains/check", json,
+        var reply = await SendAsync(HttpMethod.Post, NameAmEndpoints.DomainCheck, json,
             NameAmOperation.CheckAvailability, ct);
         reply.RequireSuccess();
         using var doc = NameAmJson.Parse(reply.Body);
@@ -60,7 +60,7 @@ internal sealed class NameAmSession : INameAmSession
 
     public async Task<bool> IsAcceptedAsync(CancellationToken ct)
     {
-        var reply = await SendAsync(HttpMethod.Get, "/client/user", null, NameAmOperation.ReadAccount, ct);
+        var reply = await SendAsync(HttpMethod.Get, NameAmEndpoints.User, null, NameAmOperation.ReadAccount, ct);
         // By now an unauthorized reply has had its one renewal attempt in SendAsync. Only
         // AccessDenied means refused; any other non-success throws.
         if (reply.Class == NameAmStatusClass.AccessDenied) return false;
@@ -72,8 +72,7 @@ internal sealed class NameAmSession : INameAmSession
     {
         // The scan is bounded at 500 pages, so a list that keeps reporting a next page ends in
         // ListNeverEnds instead of looping.
-        const int guard = 500;
-        for (int page = 1; page <= guard; page++)
+        for (int page = 1; page <= NameAmLimits.MaxListPages; page++)
         {
             // Each page's document is disposed at the end of its iteration.
             using var doc = await ReadDomainPageAsync(page, ct);
@@ -95,7 +94,7 @@ internal sealed class NameAmSession : INameAmSession
     {
         string json = NameAmJson.Write(new[] { NameAmWireMapper.ToItem(purchase) });
 
-        var reply = await SendAsync(HttpMethod.Post, "/client/carts/purchase", json,
+        var reply = await SendAsync(HttpMethod.Post, NameAmEndpoints.Purchase, json,
             NameAmOperation.Purchase, ct);
         // The status is not checked here. The reader gets the whole reply, because for a write the
         // status can be the answer.
@@ -114,7 +113,7 @@ internal sealed class NameAmSession : INameAmSession
 
     public async Task<NameAmTransferCode> GetTransferCodeAsync(NameAmDomainName domain, CancellationToken ct)
     {
-        string path = NameAmEndpoints.DomainPath(domain.Full) + "/transfer";
+        string path = NameAmEndpoints.DomainPath(domain.Full) + NameAmEndpoints.TransferSuffix;
 
         var reply = await SendAsync(HttpMethod.Get, path, null, NameAmOperation.ReadTransferCode, ct);
         // This is checked before RequireSuccess, since a missing domain is a result, not a
@@ -126,7 +125,7 @@ internal sealed class NameAmSession : INameAmSession
         using var doc = NameAmJson.Parse(reply.Body);
 
         // The account answered, so an absent or empty code is a genuine answer rather than a failure to ask.
-        string? code = NameAmJson.ReadString(doc.RootElement, "transferCode");
+        string? code = NameAmJson.ReadString(doc.RootElement, NameAmMembers.TransferCode);
         // A whitespace-only code is treated as no code.
         return new NameAmTransferCode(NameAmLookupOutcome.Found,
             string.IsNullOrWhiteSpace(code) ? null : code);
@@ -134,9 +133,7 @@ internal sealed class NameAmSession : INameAmSession
 
     public async Task<IReadOnlyList<NameAmProduct>> GetProductsAsync(CancellationToken ct)
     {
-        string path = "/client/products";
-
-        var reply = await SendAsync(HttpMethod.Get, path, null, NameAmOperation.ReadProducts, ct);
+        var reply = await SendAsync(HttpMethod.Get, NameAmEndpoints.Products, null, NameAmOperation.ReadProducts, ct);
         reply.RequireSuccess();
         using var doc = NameAmJson.Parse(reply.Body);
         return NameAmProductReader.Read(doc.RootElement);
@@ -145,7 +142,7 @@ internal sealed class NameAmSession : INameAmSession
     public async Task<NameAmBalance> GetBalanceAsync(CancellationToken ct)
     {
         // The account the token belongs to carries its balance.
-        var reply = await SendAsync(HttpMethod.Get, "/client/user", null, NameAmOperation.ReadBalance, ct);
+        var reply = await SendAsync(HttpMethod.Get, NameAmEndpoints.User, null, NameAmOperation.ReadBalance, ct);
         reply.RequireSuccess();
         using var doc = NameAmJson.Parse(reply.Body);
 
@@ -157,7 +154,7 @@ internal sealed class NameAmSession : INameAmSession
     /// <remarks>The page is carried on the query string.</remarks>
     private async Task<JsonDocument> ReadDomainPageAsync(int page, CancellationToken ct)
     {
-        string path = $"/client/domains?page={page}";
+        string path = $"{NameAmEndpoints.Domains}?{NameAmEndpoints.PageParameter}={page}";
         var reply = await SendAsync(HttpMethod.Get, path, null, NameAmOperation.ListDomains, ct);
         reply.RequireSuccess();
         // The caller owns the returned document and must dispose it.

@@ -24,7 +24,7 @@ internal static class NameAmAccountReader
         // The balance must be a JSON number that fits a decimal. A numeric string or a negative
         // amount yields no balance.
         if (root.ValueKind != JsonValueKind.Object ||
-            !root.TryGetProperty("balance", out var amount) ||
+            !root.TryGetProperty(NameAmMembers.Balance, out var amount) ||
             amount.ValueKind != JsonValueKind.Number ||
             !amount.TryGetDecimal(out var balance) ||
             balance < 0)
@@ -32,7 +32,7 @@ internal static class NameAmAccountReader
             return null;
         }
 
-        var currency = NameAmJson.ReadString(root, "currency")?.Trim();
+        var currency = NameAmJson.ReadString(root, NameAmMembers.Currency)?.Trim();
         // After trimming, the currency must be exactly three ASCII letters. For example, " usd "
         // is accepted and becomes "USD", while "US$" or "EURO" yields no balance.
         if (currency is not { Length: CurrencyCodeLength } ||
