@@ -3,7 +3,7 @@ using Hostpanel.Sdk.Plugins.Results;
 using Renrelia.Hostpanel.Plugins.NameAm.Application.Interfaces;
 using Renrelia.Hostpanel.Plugins.NameAm.Domain;
 using Renrelia.Hostpanel.Plugins.NameAm.Domain.Enums;
-using Hostpanel = Hostpanel.Sdk;
+using Hostpanel.Sdk.Plugins.Registrar;
 using Microsoft.Extensions.Logging;
 
 namespace Renrelia.Hostpanel.Plugins.NameAm.Application;
@@ -14,31 +14,31 @@ namespace Renrelia.Hostpanel.Plugins.NameAm.Application;
 /// </summary>
 internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger logger)
 {
-    public async Task<ValueResult<Hostpanel::Plugins.Registrar.RegistrarAvailability, RegistrarRefusalReason>> CheckAvailabilityAsync(
-        Hostpanel::Plugins.Registrar.RegistrarAvailabilityContext context, CancellationToken ct)
+    public async Task<ValueResult<RegistrarAvailability, RegistrarRefusalReason>> CheckAvailabilityAsync(
+        RegistrarAvailabilityContext context, CancellationToken ct)
     {
         // A name that fails to parse is refused here without opening a session.
         var name = NameAmDomainName.Parse(context.DomainName);
         if (name is null)
         {
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarAvailability, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.InvalidDomainName);
+            return ValueResult<RegistrarAvailability, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.InvalidDomainName);
         }
 
         return await runner.RunAsync(
             context.Connection,
-            async session => ValueResult<Hostpanel::Plugins.Registrar.RegistrarAvailability, RegistrarRefusalReason>.Done(
+            async session => ValueResult<RegistrarAvailability, RegistrarRefusalReason>.Done(
                 ToRegistrar(await session.CheckAvailabilityAsync(name, ct))),
-            ValueResult<Hostpanel::Plugins.Registrar.RegistrarAvailability, RegistrarRefusalReason>.Refused,
+            ValueResult<RegistrarAvailability, RegistrarRefusalReason>.Refused,
             ct);
     }
 
-    public async Task<ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>> RegisterAsync(
-        Hostpanel::Plugins.Registrar.RegistrarRegisterContext context, CancellationToken ct)
+    public async Task<ValueResult<RegistrarOrder, RegistrarRefusalReason>> RegisterAsync(
+        RegistrarRegisterContext context, CancellationToken ct)
     {
         var name = NameAmDomainName.Parse(context.DomainName);
         if (name is null)
         {
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.InvalidDomainName);
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.InvalidDomainName);
         }
 
         // Extended attributes cannot be sent, so the order is refused instead of being placed
@@ -46,7 +46,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
         if (NameAmUnsupportedInput.AsksForExtendedAttributes(context.ExtendedAttributes))
         {
             logger.LogWarning("A registration carries extended attributes; nothing was ordered.");
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.DomainInvalid);
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.DomainInvalid);
         }
 
         var contact = context.Contact;
@@ -55,14 +55,14 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
         if (!NameAmContactChecks.IsCompleteForPurchase(contact) || !NameAmContactChecks.AreCompleteForPurchase(context.RoleContacts))
         {
             logger.LogWarning("A contact of a registration is incomplete; nothing was ordered.");
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.ContactDetailsRequired);
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.ContactDetailsRequired);
         }
 
         // The year count is checked after the contacts, so a request with both faults is reported
         // as a contact problem.
         if (context.Years < 1)
         {
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.DomainInvalid);
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.DomainInvalid);
         }
 
         // The nameservers are copied into a list so the purchase does not depend on the host's
@@ -83,7 +83,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
         return await runner.RunAsync(
             context.Connection,
             session => PlaceAsync(session, purchase, RegistrarRefusalReason.RegistrarUnavailable, settings, ct),
-            ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused,
+            ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused,
             ct);
     }
 
@@ -95,19 +95,19 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
     /// none are sent. WHOIS privacy is not turned on here: a setting the plugin
     /// cannot place is refused rather than dropped.
     /// </remarks>
-    public async Task<ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>> TransferAsync(
-        Hostpanel::Plugins.Registrar.RegistrarTransferContext context, CancellationToken ct)
+    public async Task<ValueResult<RegistrarOrder, RegistrarRefusalReason>> TransferAsync(
+        RegistrarTransferContext context, CancellationToken ct)
     {
         var name = NameAmDomainName.Parse(context.DomainName);
         if (name is null)
         {
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.InvalidDomainName);
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.InvalidDomainName);
         }
 
         // A blank or whitespace-only code is refused before a session is opened.
         if (string.IsNullOrWhiteSpace(context.EppCode))
         {
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.EppCodeRequired);
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.EppCodeRequired);
         }
 
         // WHOIS privacy is refused before the attribute and contact checks, so it is reported
@@ -115,20 +115,20 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
         if (context.WhoisPrivacy)
         {
             logger.LogWarning("A transfer asks for WHOIS privacy; nothing was ordered.");
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.DomainInvalid);
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.DomainInvalid);
         }
 
         if (NameAmUnsupportedInput.AsksForExtendedAttributes(context.ExtendedAttributes))
         {
             logger.LogWarning("A transfer carries extended attributes; nothing was ordered.");
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.DomainInvalid);
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.DomainInvalid);
         }
 
         var contact = context.Contact;
         if (!NameAmContactChecks.IsCompleteForPurchase(contact) || !NameAmContactChecks.AreCompleteForPurchase(context.RoleContacts))
         {
             logger.LogWarning("A contact of a transfer is incomplete; nothing was ordered.");
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.ContactDetailsRequired);
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.ContactDetailsRequired);
         }
 
         // The transfer always asks for one year, whatever else the context holds.
@@ -145,26 +145,26 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
         return await runner.RunAsync(
             context.Connection,
             session => PlaceAsync(session, purchase, RegistrarRefusalReason.TransferUnavailable, null, ct),
-            ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused,
+            ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused,
             ct);
     }
 
-    public async Task<ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>> RenewAsync(
-        Hostpanel::Plugins.Registrar.RegistrarRenewContext context, CancellationToken ct)
+    public async Task<ValueResult<RegistrarOrder, RegistrarRefusalReason>> RenewAsync(
+        RegistrarRenewContext context, CancellationToken ct)
     {
         // A stored name that does not parse is answered as not found, not as an invalid name the
         // way the ordering paths answer it.
         var name = NameAmDomainName.Parse(context.Domain.Name);
         if (name is null)
         {
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.NotFound();
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.NotFound();
         }
 
         if (context.Years < 1)
         {
             // A zero or negative year count would record a renewal that never
             // happened.
-            return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.DomainInvalid);
+            return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(RegistrarRefusalReason.DomainInvalid);
         }
 
         var purchase = new NameAmPurchase(
@@ -172,7 +172,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
             name,
             context.Years,
             Contact: null,
-            Hostpanel::Plugins.Registrar.RegistrarRoleContacts.None,
+            RegistrarRoleContacts.None,
             TransferCode: null,
             []);
 
@@ -187,7 +187,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
                 // bought.
                 if (before is null)
                 {
-                    return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.NotFound();
+                    return ValueResult<RegistrarOrder, RegistrarRefusalReason>.NotFound();
                 }
 
                 // When the host knows no expiry, this check passes and IsAlreadyRenewed can never
@@ -195,7 +195,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
                 if (HoldsExpiryTheListLacks(context, before))
                 {
                     logger.LogWarning("A renewal cannot be checked against a list with no expiry; nothing was bought.");
-                    return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(
+                    return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(
                         RegistrarRefusalReason.DomainInvalid);
                 }
 
@@ -210,8 +210,8 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
                 {
                     // The renewal is reported as done, not pending, even though no expiry is known
                     // from the reply.
-                    return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Done(
-                        new Hostpanel::Plugins.Registrar.RegistrarOrder(name.Full, ExpiresAt: null, IsPending: false));
+                    return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Done(
+                        new RegistrarOrder(name.Full, ExpiresAt: null, IsPending: false));
                 }
 
                 // After these two refusals the listing decides, because the
@@ -230,15 +230,15 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
 
                 // RegistrarUnavailable is passed here as it is for registrations, while transfers
                 // pass TransferUnavailable.
-                return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(
+                return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(
                     NameAmOutcomes.ReasonForPurchase(outcome, RegistrarRefusalReason.RegistrarUnavailable));
             },
-            ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused,
+            ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused,
             ct);
     }
 
-    public async Task<ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>> CheckDomainActiveAsync(
-        Hostpanel::Plugins.Registrar.RegistrarDomainContext context, CancellationToken ct)
+    public async Task<ValueResult<RegistrarOrder, RegistrarRefusalReason>> CheckDomainActiveAsync(
+        RegistrarDomainContext context, CancellationToken ct)
     {
         // NotFound rather than Pending, so the host recognises the domain being
         // gone.
@@ -250,19 +250,19 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
                 var domain = await session.FindDomainAsync(name, ct);
                 if (domain is null)
                 {
-                    return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.NotFound();
+                    return ValueResult<RegistrarOrder, RegistrarRefusalReason>.NotFound();
                 }
 
-                return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Done(
-                    new Hostpanel::Plugins.Registrar.RegistrarOrder(context.Domain.Name, domain.ExpiresAt, IsPending: !domain.IsActive));
+                return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Done(
+                    new RegistrarOrder(context.Domain.Name, domain.ExpiresAt, IsPending: !domain.IsActive));
             },
-            ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused,
-            ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.NotFound,
+            ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused,
+            ValueResult<RegistrarOrder, RegistrarRefusalReason>.NotFound,
             ct);
     }
 
-    public async Task<ValueResult<IReadOnlyList<Hostpanel::Plugins.Registrar.RegistrarTldPricing>, RegistrarRefusalReason>> GetTldPricingAsync(
-        Hostpanel::Plugins.Registrar.RegistrarPricingContext context, CancellationToken ct)
+    public async Task<ValueResult<IReadOnlyList<RegistrarTldPricing>, RegistrarRefusalReason>> GetTldPricingAsync(
+        RegistrarPricingContext context, CancellationToken ct)
     {
         return await runner.RunAsync(
             context.Connection,
@@ -273,11 +273,11 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
                 // of the list instead of failing the call. No products yields an empty list, still
                 // answered as done.
                 var prices = products.Select(product => product.ToPrices()).OfType<NameAmTldPrices>();
-                var pricing = new List<Hostpanel::Plugins.Registrar.RegistrarTldPricing>();
+                var pricing = new List<RegistrarTldPricing>();
                 pricing.AddRange(prices.Select(ToRegistrar));
-                return ValueResult<IReadOnlyList<Hostpanel::Plugins.Registrar.RegistrarTldPricing>, RegistrarRefusalReason>.Done(pricing);
+                return ValueResult<IReadOnlyList<RegistrarTldPricing>, RegistrarRefusalReason>.Done(pricing);
             },
-            ValueResult<IReadOnlyList<Hostpanel::Plugins.Registrar.RegistrarTldPricing>, RegistrarRefusalReason>.Refused,
+            ValueResult<IReadOnlyList<RegistrarTldPricing>, RegistrarRefusalReason>.Refused,
             ct);
     }
 
@@ -285,7 +285,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
     /// Places the order, answering it as already done while the account already
     /// holds the domain, and then applies the requested settings.
     /// </summary>
-    private async Task<ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>> PlaceAsync(
+    private async Task<ValueResult<RegistrarOrder, RegistrarRefusalReason>> PlaceAsync(
         INameAmSession session,
         NameAmPurchase purchase,
         RegistrarRefusalReason unavailable,
@@ -298,7 +298,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
         var held = await session.FindDomainAsync(purchase.Domain, ct);
         if (held is not null)
         {
-            var already = ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.AlreadyDone(HeldOrder(name, held));
+            var already = ValueResult<RegistrarOrder, RegistrarRefusalReason>.AlreadyDone(HeldOrder(name, held));
             // Settings are still applied to a domain already held, so a call repeated after a
             // failed settings update gets the settings placed.
             return await ApplySettingsAsync(session, purchase.Domain, settings, already, ct);
@@ -309,8 +309,8 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
         {
             // ExpiresAt stays null and the order is reported as pending, because the purchase
             // reply carries no expiry or status.
-            var placed = ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Done(
-                new Hostpanel::Plugins.Registrar.RegistrarOrder(name, ExpiresAt: null, IsPending: true));
+            var placed = ValueResult<RegistrarOrder, RegistrarRefusalReason>.Done(
+                new RegistrarOrder(name, ExpiresAt: null, IsPending: true));
             return await ApplySettingsAsync(session, purchase.Domain, settings, placed, ct);
         }
 
@@ -321,25 +321,25 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
         {
             // A second read is made because the refusal may only mean the domain already landed in
             // this account between the two reads or on an earlier call.
-            var held2 = await session.FindDomainAsync(purchase.Domain, ct);
-            if (held2 is not null)
+            var landed = await session.FindDomainAsync(purchase.Domain, ct);
+            if (landed is not null)
             {
                 logger.LogWarning("Name.am refused an order but the account already holds the domain; it counts as placed.");
-                var already2 = ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.AlreadyDone(HeldOrder(name, held2));
-                return await ApplySettingsAsync(session, purchase.Domain, settings, already2, ct);
+                var alreadyLanded = ValueResult<RegistrarOrder, RegistrarRefusalReason>.AlreadyDone(HeldOrder(name, landed));
+                return await ApplySettingsAsync(session, purchase.Domain, settings, alreadyLanded, ct);
             }
         }
 
         // Lack of funds and lack of authority skip the second read, since a held domain would not
         // explain them.
-        return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.Refused(NameAmOutcomes.ReasonForPurchase(outcome, unavailable));
+        return ValueResult<RegistrarOrder, RegistrarRefusalReason>.Refused(NameAmOutcomes.ReasonForPurchase(outcome, unavailable));
     }
 
-    private async Task<ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>> ApplySettingsAsync(
+    private async Task<ValueResult<RegistrarOrder, RegistrarRefusalReason>> ApplySettingsAsync(
         INameAmSession session,
         NameAmDomainName domain,
         NameAmDomainChange? settings,
-        ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason> placed,
+        ValueResult<RegistrarOrder, RegistrarRefusalReason> placed,
         CancellationToken ct)
     {
         if (settings is null)
@@ -361,21 +361,21 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
         throw new NameAmUnexpectedReplyException(NameAmUnexpectedKind.SettingsNotApplied);
     }
 
-    private static Hostpanel::Plugins.Registrar.RegistrarOrder HeldOrder(string name, NameAmDomain held)
+    private static RegistrarOrder HeldOrder(string name, NameAmDomain held)
     {
-        return new Hostpanel::Plugins.Registrar.RegistrarOrder(name, held.ExpiresAt, IsPending: !held.IsActive);
+        return new RegistrarOrder(name, held.ExpiresAt, IsPending: !held.IsActive);
     }
 
     /// <summary>
     /// Whether the host knows the current expiry while the listing carries none,
     /// which leaves a renewal no way to be measured.
     /// </summary>
-    private static bool HoldsExpiryTheListLacks(Hostpanel::Plugins.Registrar.RegistrarRenewContext context, NameAmDomain domain)
+    private static bool HoldsExpiryTheListLacks(RegistrarRenewContext context, NameAmDomain domain)
     {
         return context.CurrentExpiresAt is not null && domain.ExpiresAt is null;
     }
 
-    private static bool IsAlreadyRenewed(Hostpanel::Plugins.Registrar.RegistrarRenewContext context, NameAmDomain domain)
+    private static bool IsAlreadyRenewed(RegistrarRenewContext context, NameAmDomain domain)
     {
         // The listed expiry must reach the host's expiry moved forward by the requested years.
         // With Years 2 and a host expiry E, a listing reading E plus two years or later counts as
@@ -386,19 +386,19 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
             && after >= before.AddYears(context.Years);
     }
 
-    private static ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason> AlreadyRenewed(
+    private static ValueResult<RegistrarOrder, RegistrarRefusalReason> AlreadyRenewed(
         string name, NameAmDomain domain)
     {
-        return ValueResult<Hostpanel::Plugins.Registrar.RegistrarOrder, RegistrarRefusalReason>.AlreadyDone(
-            new Hostpanel::Plugins.Registrar.RegistrarOrder(name, domain.ExpiresAt, IsPending: false));
+        return ValueResult<RegistrarOrder, RegistrarRefusalReason>.AlreadyDone(
+            new RegistrarOrder(name, domain.ExpiresAt, IsPending: false));
     }
 
-    private static Hostpanel::Plugins.Registrar.RegistrarAvailability ToRegistrar(NameAmAvailability availability)
+    private static RegistrarAvailability ToRegistrar(NameAmAvailability availability)
     {
         // Invalid is tested first, so an invalid name is never reported as premium or free.
         if (!availability.IsValid)
         {
-            return new Hostpanel::Plugins.Registrar.RegistrarAvailability(IsAvailable: false)
+            return new RegistrarAvailability(IsAvailable: false)
             {
                 Reason = RegistrarAvailabilityReason.Invalid
             };
@@ -408,7 +408,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
         // reported simply as unavailable.
         if (availability.IsAvailable && availability.IsPremium)
         {
-            return new Hostpanel::Plugins.Registrar.RegistrarAvailability(IsAvailable: false)
+            return new RegistrarAvailability(IsAvailable: false)
             {
                 // A premium name is not sold at the standard list price, so it is
                 // not offered as available.
@@ -416,12 +416,12 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
             };
         }
 
-        return new Hostpanel::Plugins.Registrar.RegistrarAvailability(availability.IsAvailable);
+        return new RegistrarAvailability(availability.IsAvailable);
     }
 
-    private static Hostpanel::Plugins.Registrar.RegistrarTldPricing ToRegistrar(NameAmTldPrices prices)
+    private static RegistrarTldPricing ToRegistrar(NameAmTldPrices prices)
     {
         // Every TLD is priced in AMD, and the three amounts are passed through unchanged.
-        return new Hostpanel::Plugins.Registrar.RegistrarTldPricing(prices.Tld, NameAmTldPrices.Currency, prices.Register, prices.Transfer, prices.Renew);
+        return new RegistrarTldPricing(prices.Tld, NameAmTldPrices.Currency, prices.Register, prices.Transfer, prices.Renew);
     }
 }
