@@ -1,3 +1,5 @@
+using System.Text;
+
 namespace Renrelia.Hostpanel.Plugins.NameAm.Domain;
 
 /// <summary>
@@ -14,57 +16,25 @@ namespace Renrelia.Hostpanel.Plugins.NameAm.Domain;
 /// and every log, exception, and diagnostic surface must keep it that way (SESF.4).
 /// </para>
 /// </summary>
-public sealed record NameAmConnection
+public sealed record NameAmConnection(string Email, string Credential, string ApiUrl)
 {
     public const string ApiKeyPrefix = "nk_live_";
 
-    public NameAmConnection(string Email, string Credential, string ApiUrl)
-    {
-        this.Email = Email;
-        this.Credential = Credential;
-        this.ApiUrl = ApiUrl;
-    }
-
-    public string Email { get; init; }
-    public string Credential { get; init; }
     /// <summary>
     /// Computed on every read, so a with-copy that changes Credential changes this too.
     /// </summary>
     public bool UsesApiKey => IsApiKey(Credential);
 
-    public string ApiUrl { get; init; }
-
-    public void Deconstruct(out string Email, out string Credential, out string ApiUrl)
-    {
-        Email = this.Email;
-        Credential = this.Credential;
-        ApiUrl = this.ApiUrl;
-    }
-
     /// <summary>
     /// Replaces the record's generated member printer, so ToString, and any record that prints this
     /// one as a member, shows "***" for Email and Credential and prints only ApiUrl in clear.
     /// </summary>
-    private bool PrintMembers(System.Text.StringBuilder builder)
+    private bool PrintMembers(StringBuilder builder)
     {
         builder.Append("Email = ").Append("***");
         builder.Append(", Credential = ").Append("***");
         builder.Append(", ApiUrl = ").Append(ApiUrl);
         return true;
-    }
-
-    public override string ToString()
-    {
-        var builder = new System.Text.StringBuilder();
-        builder.Append("NameAmConnection");
-        builder.Append(" { ");
-        if (PrintMembers(builder))
-        {
-            builder.Append(' ');
-        }
-
-        builder.Append('}');
-        return builder.ToString();
     }
 
     /// <summary>
