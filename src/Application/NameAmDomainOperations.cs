@@ -41,10 +41,9 @@ internal sealed class NameAmDomainOperations(NameAmSessionRunner runner)
                 RegistrarRefusalReason.IncompleteDetails);
         }
 
-        var nameservers = new List<string>();
         // This is a trimmed copy, and Select keeps the caller's order, which the nameservers
         // travel in.
-        nameservers.AddRange(context.Nameservers.Select(nameserver => nameserver.Trim()));
+        List<string> nameservers = [.. context.Nameservers.Select(nameserver => nameserver.Trim())];
         var change = NameAmDomainChange.ForNameservers(nameservers);
         return await ChangeAsync(
             context.Connection, context.Domain.Name, change,
@@ -326,10 +325,9 @@ internal sealed class NameAmDomainOperations(NameAmSessionRunner runner)
             async session =>
             {
                 var slice = await session.ListDomainsPageAsync(page, ct);
-                var domains = new List<RegistrarListedDomain>();
                 // Each listed domain's name fills both fields of RegistrarDomain.
-                domains.AddRange(slice.Domains.Select(domain => new RegistrarListedDomain(
-                    new RegistrarDomain(domain.Name, domain.Name), domain.ExpiresAt)));
+                List<RegistrarListedDomain> domains = [.. slice.Domains.Select(domain => new RegistrarListedDomain(
+                    new RegistrarDomain(domain.Name, domain.Name), domain.ExpiresAt))];
                 // The next cursor is the following page number in invariant form. Page 3 with more
                 // to come yields "4", and the last page yields null, which ends the listing.
                 var next = slice.HasNext

@@ -273,8 +273,7 @@ internal sealed class NameAmOrderOperations(NameAmSessionRunner runner, ILogger 
                 // of the list instead of failing the call. No products yields an empty list, still
                 // answered as done.
                 var prices = products.Select(product => product.ToPrices()).OfType<NameAmTldPrices>();
-                var pricing = new List<RegistrarTldPricing>();
-                pricing.AddRange(prices.Select(ToRegistrar));
+                List<RegistrarTldPricing> pricing = [.. prices.Select(ToRegistrar)];
                 return ValueResult<IReadOnlyList<RegistrarTldPricing>, RegistrarRefusalReason>.Done(pricing);
             },
             ValueResult<IReadOnlyList<RegistrarTldPricing>, RegistrarRefusalReason>.Refused,

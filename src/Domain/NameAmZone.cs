@@ -73,10 +73,8 @@ public sealed record NameAmZone(IReadOnlyList<NameAmZoneRecord> Records)
     /// </summary>
     public NameAmZone Removing(NameAmZoneRecord record)
     {
-        var next = new List<NameAmZoneRecord>();
         // Matching ignores case in type and host but not in the target, so a record whose target
         // differs only by case survives.
-        next.AddRange(Records.Where(candidate => !candidate.IsSameRecord(record)));
-        return new NameAmZone([.. next]);
+        return new NameAmZone([.. Records.Where(candidate => !candidate.IsSameRecord(record))]);
     }
 }
