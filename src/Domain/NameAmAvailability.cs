@@ -1,8 +1,7 @@
 namespace Renrelia.Hostpanel.Plugins.NameAm.Domain;
 
 /// <summary>
-/// Read from one <c>/check</c> row — never the envelope and never the <c>pricing</c> map
-/// (NameAM.md §8.3; analysis.md §2.1).
+/// Read from one <c>/check</c> row — never the envelope and never the <c>pricing</c> map.
 /// </summary>
 /// <param name="IsAvailable">
 /// The authoritative bit. <see cref="NameAmProblemReason.Premium"/> rows carry
@@ -10,8 +9,8 @@ namespace Renrelia.Hostpanel.Plugins.NameAm.Domain;
 /// </param>
 /// <param name="IsPremium">
 /// Read but discarded by the adapter, which returns an empty price list for these rows — logging the
-/// publisher's reserve as the purchase price poisons price sync (docs/plugins.md §3.5;
-/// analysis.md §2.1). Paired with a non-<see cref="NameAmProblemReason.Premium"/> reason by the adapter.
+/// publisher's reserve as the purchase price poisons price sync.
+/// Paired with a non-<see cref="NameAmProblemReason.Premium"/> reason by the adapter.
 /// </param>
 /// <param name="IsValid">The TLD is private and purchase returns 501 <c>ZONE_DISABLED</c>.</param>
 public sealed record NameAmAvailability(bool IsAvailable, bool IsPremium, bool IsValid)

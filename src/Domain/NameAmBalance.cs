@@ -2,7 +2,7 @@ namespace Renrelia.Hostpanel.Plugins.NameAm.Domain;
 
 /// <summary>
 /// The registrar balance. NameAM has no other money concept — no invoices, no payment methods, no
-/// top-up (NameAM.md §8.6; analysis.md §2.6) — so this is the whole money surface. It backs the
+/// top-up — so this is the whole money surface. It backs the
 /// generic <c>BalanceSyncJob</c>, which is why the plugin declares <see cref="NameAmCapabilities"/>
 /// without <c>Invoices</c>.
 /// </summary>

@@ -8,12 +8,12 @@ namespace Renrelia.Hostpanel.Plugins.NameAm.Domain;
 /// <see cref="Email"/> and <see cref="Credential"/> are the two halves of the login request
 /// (<c>data.email</c>, <c>data.password</c>). When <see cref="Credential"/> carries the
 /// <see cref="ApiKeyPrefix"/>, normal requests send it as the <c>api_key</c> HTTP header instead —
-/// every endpoint's <c>security: [tokenAuth: []]</c> fails over to the header (NameAM.md §5;
-/// analysis.md §8.2) — and login, refresh, and write verbs are refused upstream.
+/// every endpoint's <c>security: [tokenAuth: []]</c> fails over to the header —
+/// and login, refresh, and write verbs are refused upstream.
 /// </para>
 /// <para>
-/// No <see cref="ToString"/> member echoes a secret into the shared 2,000-row activity log (§14),
-/// and every log, exception, and diagnostic surface must keep it that way (SESF.4).
+/// No <see cref="ToString"/> member echoes a secret into the shared 2,000-row activity log,
+/// and every log, exception, and diagnostic surface must keep it that way.
 /// </para>
 /// </summary>
 public sealed record NameAmConnection(string Email, string Credential, string ApiUrl)

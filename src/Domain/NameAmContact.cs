@@ -3,7 +3,7 @@ using System.Text;
 namespace Renrelia.Hostpanel.Plugins.NameAm.Domain;
 
 /// <summary>
-/// Registrant contact block for Name.com.
+/// Registrant contact block for Name.am.
 /// </summary>
 /// <param name="FirstName">First name.</param>
 /// <param name="LastName">Last name.</param>

@@ -3,13 +3,12 @@ using Hostpanel.Sdk.Plugins.Registrar;
 namespace Renrelia.Hostpanel.Plugins.NameAm.Domain;
 
 /// <summary>
-/// Purchase-completeness for a <see cref="RegistrarContact"/> (NameAM.md §8.8; analysis.md §2.5).
+/// Purchase-completeness for a <see cref="RegistrarContact"/>.
 /// <para>
 /// The plugin's own adapter calls these in <c>RegisterDomainAsync</c> and never delegates
 /// validation to the backend, which reuses <c>RegisterDomain</c> for transfer and renew — so a
-/// failure here must fire for one action and not the others. This is the mechanism the gated
-/// <c>Gandi</c> plugin's §9.4 lesson sentence asked for and the Question 5 foundation (its absence is
-/// openness P-03 exactly). The wording matters: these messages reach <c>sync_results</c> verbatim (§14).
+/// failure here must fire for one action and not the others. The wording matters: these
+/// messages reach <c>sync_results</c> verbatim.
 /// </para>
 /// </summary>
 public static class NameAmContactChecks
@@ -31,8 +30,8 @@ public static class NameAmContactChecks
 
     /// <summary>
     /// The gate as the adapter uses it. A <c>null</c> Technical or Billing role is complete — it means
-    /// "use the Admin contact", which §8.8 requires five times and which <see cref="NameAmContactDto"/>
-    /// implements once (analysis.md §2.5).
+    /// "use the Admin contact", which the API requires five times and which <see cref="NameAmContactDto"/>
+    /// implements once.
     /// </summary>
     public static bool AreCompleteForPurchase(this RegistrarRoleContacts roles)
         => (roles.Admin is not { } admin || admin.IsCompleteForPurchase())

@@ -3,11 +3,11 @@ namespace Renrelia.Hostpanel.Plugins.NameAm.Infrastructure.Configuration;
 using Renrelia.Hostpanel.Plugins.NameAm.Domain;
 
 /// <summary>
-/// NameAM API v1 path catalogue — the single place these strings live, satisfying SESF.8. Endpoints
+/// NameAM API v1 path catalogue — the single place these strings live. Endpoints
 /// are named after the operation, not the HTTP verb, so each is greppable to its call site.
 /// <para>
-/// Lowercase and trailing-slash exact (NameAM.md §2). Note login is nested at <c>/auth/login</c>, not
-/// <c>/client/auth/login</c> — the API host is already the client API (analysis.md §2.8 / §8.4).
+/// Lowercase and trailing-slash exact. Note login is nested at <c>/auth/login</c>, not
+/// <c>/client/auth/login</c> — the API host is already the client API.
 /// </para>
 /// </summary>
 internal static class NameAmEndpoints
@@ -16,8 +16,7 @@ internal static class NameAmEndpoints
 
     /// <summary>
     /// The credential check. Session-only — a scoped API key is rejected with 403/METHOD_FORBIDDEN by
-    /// design, because the API-key path in <c>TokenGuard</c> returns before the scope chain loads
-    /// (NameAM.md §2; analysis.md §2.8 / §8.2).
+    /// design, because the API-key path in <c>TokenGuard</c> returns before the scope chain loads.
     /// </summary>
     public const string User = "/client/user";
 

@@ -1,8 +1,8 @@
 namespace Renrelia.Hostpanel.Plugins.NameAm.Infrastructure.Configuration;
 
 /// <summary>
-/// Transport limits named rather than scattered as magic numbers (SESF.8). These bind the plugin to
-/// <c>docs/plugins.md §8.1</c>'s list-pagination cap and the 30-second external bound.
+/// Transport limits named rather than scattered as magic numbers: the list-pagination cap and the
+/// 30-second external bound.
 /// </summary>
 internal static class NameAmLimits
 {
@@ -12,6 +12,6 @@ internal static class NameAmLimits
     /// <summary>8 MiB. A single DNS record is bounded by 253 + 5 + 65,535 characters; eight MiB is generous headroom.</summary>
     public const int MaxResponseBytes = 8 * 1024 * 1024;
 
-    /// <summary>The §8.1 cap on the pages fetched for one listing.</summary>
+    /// <summary>The cap on the pages fetched for one listing.</summary>
     public const int MaxListPages = 500;
 }

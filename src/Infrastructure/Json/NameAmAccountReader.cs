@@ -4,7 +4,7 @@ using Renrelia.Hostpanel.Plugins.NameAm.Domain;
 namespace Renrelia.Hostpanel.Plugins.NameAm.Infrastructure.Json;
 
 /// <summary>
-///     Reads Name.com’s account top-level envelope.
+///     Reads Name.am’s account top-level envelope.
 /// </summary>
 /// <remarks>
 ///     Shared by the live connection proof and manual-credit check so both
@@ -15,10 +15,10 @@ internal static class NameAmAccountReader
     private const int CurrencyCodeLength = 3;
 
     /// <summary>
-    ///     Returns the balance only when Name.com’s account payload supplies a
+    ///     Returns the balance only when Name.am’s account payload supplies a
     ///     non-negative amount and ISO-shaped currency.
     /// </summary>
-    /// <param name="root">Successful Name.com JSON body.</param>
+    /// <param name="root">Successful Name.am JSON body.</param>
     public static NameAmBalance? ReadBalance(JsonElement root)
     {
         // The balance must be a JSON number that fits a decimal. A numeric string or a negative

@@ -4,7 +4,7 @@ using System.Text;
 namespace Renrelia.Hostpanel.Plugins.NameAm.Infrastructure.Wire;
 
 /// <summary>
-///     One domain purchase item as Name.com receives it: the TLD as `Name`, the item `Type`, the
+///     One domain purchase item as Name.am receives it: the TLD as `Name`, the item `Type`, the
 ///     full `Domain`, the encoded `Plan`, and the optional transfer code, role contacts and
 ///     nameservers.
 /// </summary>

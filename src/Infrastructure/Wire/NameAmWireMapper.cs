@@ -8,7 +8,7 @@ namespace Renrelia.Hostpanel.Plugins.NameAm.Infrastructure.Wire;
 
 /// <summary>
 ///     The single shared place that maps domain purchases, domain changes and contacts onto
-///     Name.com's wire DTOs.
+///     Name.am's wire DTOs.
 /// </summary>
 internal static class NameAmWireMapper
 {
@@ -16,7 +16,7 @@ internal static class NameAmWireMapper
     public const string TransferBehavior = "transfer";
     public const string RenewBehavior = "renew";
 
-    // The Name.com item `type` values, one per purchase kind.
+    // The Name.am item `type` values, one per purchase kind.
     private const string RegistrationItemType = "domain_registration";
     private const string TransferItemType = "domain_transfer";
     private const string RenewalItemType = "domain_renew";
